@@ -1,0 +1,7 @@
+namespace PortalShell.Common.Providers
+{
+    public class Role
+    {
+        public string Name { get; set; }
+    }
+}
