@@ -1,0 +1,24 @@
+using System;
+using System.IO;
+using System.Web;
+using Beldavia.Lib.Web;
+
+namespace Beldavia.Example
+{
+	public static class Program
+	{
+		public static void Main()
+		{
+			// Beldavia.Lib.Web: HTTP Range headers and the application's URL.
+			foreach (string header in new[] { "bytes=0-99", "bytes=500-", "bytes=-500", "bytes=0-1,5-9", null })
+			{
+				Range range = Range.Parse(header);
+				Console.WriteLine("Range.Parse({0}): offset {1}, length {2}", header ?? "null", range.Offset, range.Length);
+			}
+			Console.WriteLine("Application URL without a request: {0}", WebApplicationUtil.FullyQualifiedApplicationPath ?? "null");
+			HttpContext.Current = new HttpContext(new HttpRequest("", "http://shop.example.test:8080/catalog/item.aspx", ""), new HttpResponse(TextWriter.Null));
+			Console.WriteLine("Application URL for {0}: {1}", HttpContext.Current.Request.Url, WebApplicationUtil.FullyQualifiedApplicationPath);
+			HttpContext.Current = null;
+		}
+	}
+}
