@@ -51,14 +51,12 @@ namespace Beldavia.Tests
 
 	public class WebApplicationUtilTests
 	{
-		[Fact]
-		public void FullyQualifiedApplicationPathGivesTheApplicationUrl()
+		private static string ApplicationPathFor(HttpContext context)
 		{
-			HttpContext.Current = new HttpContext(new SimpleWorkerRequest("/app", Path.GetTempPath(), "page.aspx", "", TextWriter.Null));
+			HttpContext.Current = context;
 			try
 			{
-				// The worker request serves on port 80, which is left out.
-				Assert.Equal("http://127.0.0.1/app/", WebApplicationUtil.FullyQualifiedApplicationPath);
+				return WebApplicationUtil.FullyQualifiedApplicationPath;
 			}
 			finally
 			{
@@ -67,17 +65,16 @@ namespace Beldavia.Tests
 		}
 
 		[Fact]
+		public void FullyQualifiedApplicationPathGivesTheApplicationUrl()
+		{
+			// The worker request serves on port 80, which is left out.
+			Assert.Equal("http://127.0.0.1/app/", ApplicationPathFor(new HttpContext(new SimpleWorkerRequest("/app", Path.GetTempPath(), "page.aspx", "", TextWriter.Null))));
+		}
+
+		[Fact]
 		public void FullyQualifiedApplicationPathKeepsAnyOtherPort()
 		{
-			HttpContext.Current = new HttpContext(new HttpRequest("", "https://example.test:443/shop/page.aspx", ""), new HttpResponse(TextWriter.Null));
-			try
-			{
-				Assert.Equal("https://example.test:443/", WebApplicationUtil.FullyQualifiedApplicationPath);
-			}
-			finally
-			{
-				HttpContext.Current = null;
-			}
+			Assert.Equal("https://example.test:443/", ApplicationPathFor(new HttpContext(new HttpRequest("", "https://example.test:443/shop/page.aspx", ""), new HttpResponse(TextWriter.Null))));
 		}
 
 		[Fact]
