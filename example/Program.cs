@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Web;
 using Beldavia.Lib.Web;
+using Beldavia.Lib.Xml;
 
 namespace Beldavia.Example
 {
@@ -19,6 +20,11 @@ namespace Beldavia.Example
 			HttpContext.Current = new HttpContext(new HttpRequest("", "http://shop.example.test:8080/catalog/item.aspx", ""), new HttpResponse(TextWriter.Null));
 			Console.WriteLine("Application URL for {0}: {1}", HttpContext.Current.Request.Url, WebApplicationUtil.FullyQualifiedApplicationPath);
 			HttpContext.Current = null;
+
+			// Beldavia.Lib.Xml: merges a source document into a destination, steered by the source's control attributes.
+			Console.WriteLine(XmlUtil.MergeXml(
+				"<settings><item key=\"color\" value=\"red\"/><item key=\"size\" value=\"9\"/></settings>",
+				"<settings><item key=\"color\" value=\"blue\" _valueAttributes=\"value\"/><!--added--><item key=\"shape\" value=\"round\"/></settings>"));
 		}
 	}
 }

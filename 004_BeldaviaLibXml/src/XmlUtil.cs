@@ -5,7 +5,6 @@ using System.Text;
 using System.Xml;
 using System.IO;
 using System.Text.RegularExpressions;
-using Beldavia.Lib.ExceptionHandling;
 using Beldavia.Lib.Text;
 
 namespace Beldavia.Lib.Xml
@@ -514,7 +513,7 @@ namespace Beldavia.Lib.Xml
                     break;
                 case XmlNodeType.Element:
                     //Clone attributes
-                    if (parentNode.Attributes != null)
+                    if (node.Attributes != null)
                     {
                         AddXmlAttributes(newChild, node.Attributes, true, ignoreAttributeNames);
                     }
@@ -609,7 +608,7 @@ namespace Beldavia.Lib.Xml
             string targetName = target.Name;
             if (!string.IsNullOrEmpty(target.NamespaceURI))
             {
-                targetName = "mp:" + targetName;
+                targetName = "mp:" + target.LocalName;
                 NameTable table = new NameTable();
                 nsmgr = new XmlNamespaceManager(table);
                 nsmgr.AddNamespace("mp", target.NamespaceURI);
@@ -641,10 +640,9 @@ namespace Beldavia.Lib.Xml
                 throw new ApplicationException("Merge failed");
             }
 
-            Encoding enc = Encoding.UTF8;
+            // UTF-8 without a byte order mark, so the returned string can be loaded again.
+            Encoding enc = new UTF8Encoding(false);
 
-            // The writer writes UTF-8 with a byte order mark into the stream, and the decoded
-            // string starts with that mark.
             MemoryStream stream = new MemoryStream();
             using (XmlTextWriter xmlWriter = new XmlTextWriter(stream, enc))
             {
@@ -678,10 +676,10 @@ namespace Beldavia.Lib.Xml
         {
             if ((srcHelper.ElementAction & ElementAction.RemoveChildren) > 0)
             {
-                // RemoveChildren clears every child and attribute of dest and skips the rest of
-                // the source subtree, so no children of this source node are merged and no
+                // RemoveChildren clears every child of dest, keeping its attributes, and skips the
+                // rest of the source subtree, so no children of this source node are merged and no
                 // comments are carried over.
-                dest.RemoveAll();
+                while (dest.HasChildNodes) dest.RemoveChild(dest.FirstChild);
                 return new MergeResult() {Success = true, RemoveParent = false};
             }
             
@@ -706,14 +704,14 @@ namespace Beldavia.Lib.Xml
                     {
                         throw new System.Xml.XmlException("child has NodeType Text but is no XmlText");
                     }
-                    // Only a destination with zero or one child can take text; the RemoveAll below
-                    // would otherwise discard several destination nodes without warning.
+                    // Only a destination with zero or one child can take text; removing the children
+                    // below would otherwise discard several destination nodes without warning.
                     if (dest.ChildNodes.Count > 1)
                     {
                         throw new NotImplementedException("Cannot merge text into destination with more than one item");
                     }
 
-                    dest.RemoveAll();
+                    while (dest.HasChildNodes) dest.RemoveChild(dest.FirstChild);
 
                     if (dest.OwnerDocument == null)
                     {
@@ -735,7 +733,7 @@ namespace Beldavia.Lib.Xml
                     XmlNodeList nodes = SelectMatchingNodes(dest, child);
                     
                     bool merged = false;
-                    bool removeChild = false;
+                    XmlNode removeChild = null;
                     foreach (XmlNode node in nodes)
                     {
                         if (IsMatch(child, node, childHelper.IgnoreAttributeNames))
@@ -752,13 +750,12 @@ namespace Beldavia.Lib.Xml
                             MergeResult m = InnerMergeXml(childHelper, node);
 
                             // The child asked for its parent to be removed, so the matched
-                            // destination node is remembered in lastSibling and deleted after the
+                            // destination node is remembered in removeChild and deleted after the
                             // loop; pending comments are dropped because their anchor is going
                             // away.
                             if (m.RemoveParent)
                             {
-                                lastSibling = node;
-                                removeChild = true;
+                                removeChild = node;
                                 commentsToAdd.Clear();
                                 break;
                             }
@@ -775,13 +772,13 @@ namespace Beldavia.Lib.Xml
                             }
                         }
                     }
-                    if (removeChild)
+                    if (removeChild != null)
                     {
-                        if (lastSibling.ParentNode == null)
+                        if (removeChild.ParentNode == null)
                         {
-                            throw new ApplicationException("lastSibling.ParentNode is null");
+                            throw new ApplicationException("removeChild.ParentNode is null");
                         }
-                        lastSibling.ParentNode.RemoveChild(lastSibling);
+                        removeChild.ParentNode.RemoveChild(removeChild);
                     }
                     else if (!merged)
                     {
