@@ -1,11 +1,31 @@
 using System;
 using System.IO;
 using System.Web;
+using StructureMap;
+using Beldavia.Lib.StructureMap;
 using Beldavia.Lib.Web;
 using Beldavia.Lib.Xml;
 
 namespace Beldavia.Example
 {
+	public interface IGreeter
+	{
+		string Greet();
+	}
+
+	public class Greeter : IGreeter
+	{
+		public string Greet() { return "Hello from the shared container"; }
+	}
+
+	public class ExampleConfigurator : IContainerConfigurator
+	{
+		public void ConfigureContainer(IContainer container)
+		{
+			container.Configure(x => x.For<IGreeter>().Use<Greeter>());
+		}
+	}
+
 	public static class Program
 	{
 		public static void Main()
@@ -20,6 +40,10 @@ namespace Beldavia.Example
 			HttpContext.Current = new HttpContext(new HttpRequest("", "http://shop.example.test:8080/catalog/item.aspx", ""), new HttpResponse(TextWriter.Null));
 			Console.WriteLine("Application URL for {0}: {1}", HttpContext.Current.Request.Url, WebApplicationUtil.FullyQualifiedApplicationPath);
 			HttpContext.Current = null;
+
+			// Beldavia.Lib.StructureMap: the configurator registers a service in the shared container.
+			StructureMapBootStrapper<ExampleConfigurator>.Bootstrap();
+			Console.WriteLine(ObjectFactory.Container.GetInstance<IGreeter>().Greet());
 
 			// Beldavia.Lib.Xml: merges a source document into a destination, steered by the source's control attributes.
 			Console.WriteLine(XmlUtil.MergeXml(
