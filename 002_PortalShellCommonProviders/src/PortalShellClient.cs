@@ -1,5 +1,6 @@
 using System;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using Beldavia.Lib.ServiceModel.Authentication;
 using Beldavia.Lib.ServiceModel.Configuration;
 
@@ -82,6 +83,11 @@ namespace PortalShell.Common.Providers
             }
 
             var channelFactory = new ChannelFactory<T>(binding, endpointAddress);
+            foreach (OperationDescription operation in channelFactory.Endpoint.Contract.Operations)
+            {
+                operation.Behaviors.Remove<DataContractSerializerOperationBehavior>();
+                operation.Behaviors.Add(new KnownTypesSerializerOperationBehavior(operation));
+            }
 
             var clientCertificate = CertificateUtil.LoadCertificateFromConfiguration(certificate);
 
