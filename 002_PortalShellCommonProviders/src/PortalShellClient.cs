@@ -83,6 +83,7 @@ namespace PortalShell.Common.Providers
             }
 
             var channelFactory = new ChannelFactory<T>(binding, endpointAddress);
+            // Mono's formatter leaves the contract's known types out; this behaviour hands them on.
             foreach (OperationDescription operation in channelFactory.Endpoint.Contract.Operations)
             {
                 operation.Behaviors.Remove<DataContractSerializerOperationBehavior>();
