@@ -152,6 +152,7 @@ namespace Beldavia.Tests
 		[InlineData("<r/>", "<r><i _elementAction=\"DoNotAddIfMissing\"/></r>", "<r />")]
 		[InlineData("<r v=\"a\"><c/></r>", "<r v=\"b\" _valueAttributes=\"v\" _elementAction=\"RemoveChildren\"><d/></r>", "<r v=\"b\"></r>")]
 		[InlineData("<r><i id=\"1\"><f/></i><i id=\"2\"/></r>", "<r><i id=\"1\"><f _elementAction=\"RemoveParent\"/></i><!--after--></r>", "<r><i id=\"2\" /><!--after--></r>")]
+		[InlineData("<r/>", "<r><i><![CDATA[a<b]]><?p d?></i></r>", "<r><i><![CDATA[a<b]]><?p d?></i></r>")]
 		[InlineData("<r><a/></r>", "<r><b _elementInsertPosition=\"First\"/></r>", "<r><b /><a /></r>")]
 		[InlineData("<r><a/><z/></r>", "<r><a/><b _elementInsertPosition=\"AfterSibling\"/></r>", "<r><a /><b /><z /></r>")]
 		[InlineData("<r/>", "<r><i _if=\"false\"/><j _if=\"off\"/></r>", "<r><j /></r>")]

@@ -511,6 +511,10 @@ namespace Beldavia.Lib.Xml
                     }
                     newChild.Value = cmt.Value;
                     break;
+                case XmlNodeType.CDATA:
+                case XmlNodeType.ProcessingInstruction:
+                    newChild.Value = node.Value;
+                    break;
                 case XmlNodeType.Element:
                     //Clone attributes
                     if (node.Attributes != null)
@@ -1166,9 +1170,10 @@ namespace Beldavia.Lib.Xml
 					{
 						existing = newValue;
 					}
-					else if (existing.ToLower().Contains(newValue.ToLower()))
+					else if (newValue.Length == 0 || (srcHelper.AppendAttributeDelimiter + existing + srcHelper.AppendAttributeDelimiter).ToLower()
+						.Contains((srcHelper.AppendAttributeDelimiter + newValue + srcHelper.AppendAttributeDelimiter).ToLower()))
 					{
-						// The text is already present so do nothing, go to next attribute name
+						// The value is already one of the delimited tokens, or empty, so do nothing, go to next attribute name
 						continue;
 					}
 					else if(existing.EndsWith(srcHelper.AppendAttributeDelimiter))
