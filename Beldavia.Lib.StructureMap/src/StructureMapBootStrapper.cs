@@ -1,4 +1,3 @@
-using System;
 using StructureMap;
 
 namespace Beldavia.Lib.StructureMap
@@ -15,10 +14,8 @@ namespace Beldavia.Lib.StructureMap
 				x.IgnoreStructureMapConfig = false;
 			});
 
-			IContainer structureMapContainer = global::StructureMap.ObjectFactory.Container;
-			// A struct configurator is used as its default value; a class configurator is created
-			// through its required parameterless constructor.
-			var configurator = default(TContainerConfigurator) != null ? default(TContainerConfigurator) : Activator.CreateInstance<TContainerConfigurator>();
+			IContainer structureMapContainer = ObjectFactory.Container;
+			var configurator = new TContainerConfigurator();
 			configurator.ConfigureContainer(structureMapContainer);
 		}
 
