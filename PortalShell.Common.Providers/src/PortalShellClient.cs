@@ -70,7 +70,7 @@ namespace PortalShell.Common.Providers
             // Without a security context, each call is secured on its own with no session.
             binding.Security.Message.EstablishSecurityContext = false;
             // Int32.MaxValue removes the size limit, so large lookup results can be received.
-            binding.MaxReceivedMessageSize = 2147483647;
+            binding.MaxReceivedMessageSize = Int32.MaxValue;
             binding.ReaderQuotas.MaxArrayLength = Int32.MaxValue;
             binding.ReaderQuotas.MaxStringContentLength = Int32.MaxValue;
             binding.ReaderQuotas.MaxBytesPerRead = Int32.MaxValue;
