@@ -343,8 +343,8 @@ namespace Beldavia.Lib.Xml
                                         }
                                         string union = m.Groups[4].Value;
 
-                                        string unionUpper = union.ToLower().Trim();
-                                        switch (unionUpper)
+                                        string unionLower = union.ToLower().Trim();
+                                        switch (unionLower)
                                         {
                                             case "and":
                                             case "or":
@@ -618,8 +618,7 @@ namespace Beldavia.Lib.Xml
                 nsmgr.AddNamespace("mp", target.NamespaceURI);
             }
             // Only direct children of parent with the same name are candidates.
-            XmlNodeList nodes = parent.SelectNodes(targetName, nsmgr);
-            return nodes;
+            return parent.SelectNodes(targetName, nsmgr);
         }
 
         /// <summary>
@@ -666,13 +665,13 @@ namespace Beldavia.Lib.Xml
         /// <returns>True if the merge succeeded</returns>
         public static bool MergeXml(XmlNode dest, XmlNode src)
         {
-            MergeNodeHelper kt = new MergeNodeHelper(src);
+            MergeNodeHelper srcHelper = new MergeNodeHelper(src);
 
             // Attributes of the root are updated before its children are merged, so a
             // RemoveChildren action on the root still gets its value attributes applied first.
-            UpdateAttributeValues(kt, dest);
+            UpdateAttributeValues(srcHelper, dest);
 
-            MergeResult result = InnerMergeXml(kt, dest);
+            MergeResult result = InnerMergeXml(srcHelper, dest);
             return result.Success;
         }
 
